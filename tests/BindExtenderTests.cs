@@ -21,6 +21,7 @@ namespace Tests
             public int Age { get; set; }
             public DayOfWeek Day { get; set; }
             public int? Score { get; set; }
+            public bool? Verified { get; set; }
             public Guid Key { get; set; }
         }
 
@@ -134,6 +135,7 @@ namespace Tests
             extender.BindProperties.Add(Entry("txtAge", "Text", "Age"));
             extender.BindProperties.Add(Entry("txtDay", "Text", "Day"));
             extender.BindProperties.Add(Entry("chkActive", "Checked", "Active"));
+            extender.BindProperties.Add(Entry("chkActive", "Checked", "Verified"));
             extender.BindProperties.Add(Entry("txtScore", "Text", "Score"));
             extender.BindProperties.Add(Entry("txtKey", "Text", "Key"));
             extender.BindProperties.Add(Entry("txtBorn", "Text", "Born"));
@@ -148,6 +150,7 @@ namespace Tests
             Assert.Equal(42, person.Age);
             Assert.Equal(DayOfWeek.Friday, person.Day);
             Assert.True(person.Active);
+            Assert.True(person.Verified);
             Assert.Null(person.Score);
             Assert.Equal(new Guid("6f9619ff-8b86-d011-b42d-00cf4fc964ff"), person.Key);
             Assert.Equal(new DateTime(2024, 1, 31), person.Born);
@@ -203,7 +206,7 @@ namespace Tests
             Assert.Equal("abc", built.ToString());
 
             Exception unknown = Assert.Throws<Exception>(() => AssemblyUtility.CreateType("No.Such.Type", new object[] { "abc" }));
-            Assert.Equal(" There are 1 arguments you passed to the constructor method.", unknown.Message);
+            Assert.Contains("No.Such.Type", unknown.Message);
 
             Exception get = Assert.Throws<Exception>(() => AssemblyUtility.GetProperty(new Person(), "Missing"));
             Assert.Contains("[Missing]", get.Message);

@@ -21,16 +21,17 @@ namespace BindExtenderWebControl
             try
             {
                 // Type.GetType needs an assembly-qualified name for types outside the calling
-                // assembly and mscorlib; otherwise it returns null and CreateInstance throws.
+                // assembly and mscorlib; otherwise it returns null and the type is reported below.
                 Type type = Type.GetType( typeName );
-                obj = Activator.CreateInstance( type, parameters );
+                if ( type != null )
+                    obj = Activator.CreateInstance( type, parameters );
             }
             catch ( Exception ex )
             {
                 if ( parameters == null || parameters.Length == 0 )
                 {
                     // The message embeds the inner exception from a constructor failure, which is
-                    // null for other errors such as an unknown type.
+                    // null for other errors such as no matching constructor.
                     throw new Exception( string.Format( "{0} No arguments you passed to the constructor method.", ex.InnerException ) );
                 }
                 throw new Exception( string.Format( "{0} There are {1} arguments you passed to the constructor method.", ex.InnerException, parameters.Length ) );

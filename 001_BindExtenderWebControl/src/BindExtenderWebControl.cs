@@ -156,10 +156,10 @@ namespace BindExtenderWebControl
         internal void NotifyDesigner()
         {
             // In design mode, tell the designer that object changed
-            if ( DesignMode )
+            if ( DesignMode && Site != null )
             {
-                // Host and designer come from the site, so this assumes the component is sited in
-                // a designer container.
+                // Host and designer come from the site; an unsited component, as outside a
+                // designer, has none to notify.
                 IDesignerHost host = Site.Container as IDesignerHost;
                 ControlDesigner designer = host.GetDesigner( this ) as ControlDesigner;
 

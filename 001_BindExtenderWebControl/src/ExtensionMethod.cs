@@ -36,7 +36,7 @@ namespace BindExtenderWebControl
                 if (value == null) return null;
                 // An empty string converted to a Nullable<T> gives null, so a cleared text box
                 // stores no value.
-                if (string.IsNullOrEmpty(value as string)) return null;
+                if (value is string && string.IsNullOrEmpty(value as string)) return null;
                 NullableConverter nullableConverter = new NullableConverter(type);
                 // Nullable<T> is unwrapped and the value converted to T.
                 type = nullableConverter.UnderlyingType;
