@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests
 {
-    // Starts the site as the README does (002_WebApplication1/serve.sh) on free ports and stops it after.
+    // Starts the site as the README does (WebApplication1/serve.sh) on free ports and stops it after.
     public class Site : IDisposable
     {
         readonly Process server;
@@ -19,9 +19,9 @@ namespace Tests
         public Site()
         {
             string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(root, "002_WebApplication1")))
+            while (!Directory.Exists(Path.Combine(root, "WebApplication1")))
                 root = Path.GetDirectoryName(root.TrimEnd('/'));
-            ProcessStartInfo start = new ProcessStartInfo("setsid", "bash 002_WebApplication1/serve.sh")
+            ProcessStartInfo start = new ProcessStartInfo("setsid", "bash WebApplication1/serve.sh")
             {
                 WorkingDirectory = root,
                 UseShellExecute = false,
