@@ -525,8 +525,8 @@ namespace BindExtenderWebControl
                 }
                 else if ( dataItem is DataView )
                 {
-                    DataView dt = dataItem as DataView;
-                    sourceProperty = dt.Table.Rows[ 0 ][ SourceMember ];
+                    DataView dv = dataItem as DataView;
+                    sourceProperty = dv.Table.Rows[ 0 ][ SourceMember ];
                 }
                 else
                 {
